@@ -79,9 +79,9 @@ namespace ActualizaXslt
                     lista.Items.Add(ruta, lista.Items.Count == 0);
 
             // Reads every embedded resource just to count the ones in the SAT folder.
-            int deConfig = Actualizador.Embebidos()
+            int cantidadSAT = Actualizador.Embebidos()
                 .Count(e => e.Key.StartsWith(Programa.PrefijoSAT, StringComparison.OrdinalIgnoreCase));
-            Escribir("Archivos que trae este programa: " + deConfig + " en "
+            Escribir("Archivos que trae este programa: " + cantidadSAT + " en "
                      + Programa.CarpetaSAT + " + " + Programa.ArchivoCO + ".");
             if (lista.Items.Count == 0)
                 Escribir("No se encontró PuntoZero automáticamente. "
